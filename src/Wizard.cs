@@ -901,7 +901,7 @@ namespace AsuraInstalador {
             Plan plan = new Plan {
                 Root = Root, GameForLauncher = game.ForLauncher, Eboot = eboot,
                 Extras = (useExtras.Checked && extras != null) ? extras.Path : null,
-                Desk = desktopLink.Checked, Start = startLink.Checked, Rebuild = (rebuild.Visible && rebuild.Checked)
+                Desk = desktopLink.Checked, Start = startLink.Checked, Rebuild = rebuild.Checked
             };
             worker = new Thread(() => Work(plan)) { IsBackground = true };
             worker.Start();
