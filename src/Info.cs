@@ -78,7 +78,7 @@ namespace AsuraInstalador {
         public static IEnumerable<string> OtherPorts(string root) {
             List<string> l = new List<string>();
             foreach (string d in new[] { Previous(), LinkDir(DesktopLink) }) {
-                if (d == null || Inside(d, root) && Inside(root, d)) continue;
+                if (d == null || Inside(d, root) && Inside(root, d)) continue;   // la misma carpeta que root
                 if (IsPort(d) && !l.Exists(x => string.Equals(x, d, StringComparison.OrdinalIgnoreCase))) l.Add(d);
             }
             return l;
