@@ -103,12 +103,12 @@ namespace AsuraInstalador {
         public static string Gb(long bytes) { return (bytes / 1e9).ToString("0.0", CultureInfo.InvariantCulture) + " GB"; }
 
         // líneas clave=valor (lanzador.ini, opciones.txt).
+        static bool IsKey(string line, string key) { int eq = line.IndexOf('='); return eq > 0 && line.Substring(0, eq).Trim() == key; }
+
         public static string ReadKey(string file, string key) {
             try {
-                foreach (string l in File.ReadAllLines(file)) {
-                    int eq = l.IndexOf('=');
-                    if (eq > 0 && l.Substring(0, eq).Trim() == key) return l.Substring(eq + 1).Trim();
-                }
+                foreach (string l in File.ReadAllLines(file))
+                    if (IsKey(l, key)) return l.Substring(l.IndexOf('=') + 1).Trim();
             } catch (Exception) { }
             return string.Empty;
         }
@@ -118,7 +118,7 @@ namespace AsuraInstalador {
             string nl = text.Contains("\r\n") ? "\r\n" : text.Contains("\n") ? "\n" : Environment.NewLine;
             List<string> lines = new List<string>(text.Replace("\r\n", "\n").Split('\n'));
             if (lines[lines.Count - 1].Length == 0) lines.RemoveAt(lines.Count - 1);
-            int at = lines.FindIndex(l => l.IndexOf('=') > 0 && l.Substring(0, l.IndexOf('=')).Trim() == key);
+            int at = lines.FindIndex(l => IsKey(l, key));
             if (at >= 0) lines[at] = key + "=" + value; else lines.Add(key + "=" + value);
             File.WriteAllText(file, string.Join(nl, lines.ToArray()) + nl, new UTF8Encoding(false));
         }
