@@ -31,15 +31,16 @@ namespace AsuraInstalador {
         }
 
         void Walk(string dir, int depth) {
-            if (!seen.Add(dir.TrimEnd('\\', '/'))) return;
-            string[] files, dirs;
-            try { files = Directory.GetFiles(dir); dirs = Directory.GetDirectories(dir); }
-            catch (Exception) { return; }   // sin permiso o desaparecida: se salta
-            string name = Path.GetFileName(dir.TrimEnd('\\', '/'));
+            string bare = dir.TrimEnd('\\', '/'), name = Path.GetFileName(bare);
+            if (!seen.Add(bare)) return;
+            // una carpeta PS3_GAME se mira entera con Juego.Inspect: no hace falta listarla.
             if (string.Equals(name, "PS3_GAME", StringComparison.OrdinalIgnoreCase)) {
                 if (Juego.Inspect(dir).Ok) Add(Juegos, dir);
                 return;
             }
+            string[] files, dirs;
+            try { files = Directory.GetFiles(dir); dirs = Directory.GetDirectories(dir); }
+            catch (Exception) { return; }   // sin permiso o desaparecida: se salta
             if (string.Equals(name, Sfo.Id, StringComparison.OrdinalIgnoreCase) && !Directory.Exists(Info.P(dir, "PS3_GAME")) && Contenido.Look(dir, null).Ok) Add(Instalados, dir);
             foreach (string f in files) {
                 if (string.Equals(Path.GetExtension(f), ".iso", StringComparison.OrdinalIgnoreCase) && Juego.Inspect(f).Ok) Add(Isos, f);
