@@ -204,6 +204,7 @@ namespace AsuraInstalador
             catch (Exception e)
             {
                 MessageBox.Show(L.T("No se pudo borrar todo (¿está el juego o el lanzador abierto?): ", "Could not delete everything (is the game or the launcher running?): ") + e.Message, "Asura's Wrath");
+                return;
             }
             // The desktop shortcut is deleted only when its target is inside root, so a shortcut
             // to another install stays.
