@@ -184,7 +184,7 @@ namespace AsuraInstalador {
             // El fondo y el logo, de los recursos.
             foreach (string candidate in new[] { "fondo.jpg", "fondo.png" }) {
                 if (art != null) break;
-                try { using (Stream s = Info.Resource(candidate)) if (s != null) art = new Bitmap(Image.FromStream(s)); }
+                try { using (Stream s = Info.Resource(candidate)) if (s != null) using (Image raw = Image.FromStream(s)) art = new Bitmap(raw); }
                 catch (Exception) { }
             }
             try {
