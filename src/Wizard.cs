@@ -34,7 +34,7 @@ namespace AsuraInstalador {
         bool logoAlpha;
         Bitmap backdrop;
         bool backdropWelcome;
-        bool TallArt => art != null && (float)art.Width / art.Height < 1.2878788f;
+        bool TallArt => art != null && (float)art.Width / art.Height < (Wd - NavW) / (float)Ht;
         static void DrawBlurred(Graphics g, Image img, Rectangle r) {
             float s = Math.Max(r.Width / (float)img.Width, r.Height / (float)img.Height);
             // se reduce a 1/24 y se vuelve a ampliar: queda emborronada, con un velo oscuro encima
@@ -62,7 +62,7 @@ namespace AsuraInstalador {
             if (backdrop != null) backdrop.Dispose();
             backdrop = new Bitmap(Math.Max(1, ClientSize.Width), Math.Max(1, ClientSize.Height));
             backdropWelcome = welcome;
-            int panelW = Look.P(250), w = ClientSize.Width - panelW, h = ClientSize.Height;
+            int panelW = Look.P(NavW), w = ClientSize.Width - panelW, h = ClientSize.Height;
             using (Graphics g = Graphics.FromImage(backdrop)) {
                 g.Clear(Look.Ink);
                 g.InterpolationMode = InterpolationMode.HighQualityBicubic;
@@ -115,7 +115,7 @@ namespace AsuraInstalador {
                     g.FillRectangle(blend, topArea);
                 // el panel de los pasos, con un resplandor de fuego abajo y un filete a la derecha.
                 Rectangle panel = new Rectangle(0, 0, panelW, h);
-                using (SolidBrush pb = new SolidBrush(Color.FromArgb(NavW, Look.Rail))) g.FillRectangle(pb, panel);
+                using (SolidBrush pb = new SolidBrush(Color.FromArgb(250, Look.Rail))) g.FillRectangle(pb, panel);
                 Rectangle glow = new Rectangle(0, h / 2 - 1, panelW, h / 2 + 2);
                 using (LinearGradientBrush lg = new LinearGradientBrush(glow, Color.FromArgb(0, 120, 36, 10), Color.FromArgb(70, 150, 48, 16), LinearGradientMode.Vertical)) {
                     g.FillRectangle(lg, 0, h / 2, panelW, h - h / 2);
@@ -880,7 +880,7 @@ namespace AsuraInstalador {
             base.OnMouseClick(e);
         }
 
-        Rectangle StepRect(int i) { return new Rectangle(0, Look.P(NavTop + i * StepH), Look.P(NavW), Look.P(46)); }
+        Rectangle StepRect(int i) { return new Rectangle(0, Look.P(NavTop + i * StepH), Look.P(NavW), Look.P(StepH)); }
         #endregion
 
         #region La instalación propiamente dicha
@@ -1296,11 +1296,11 @@ namespace AsuraInstalador {
         public void GoReal(int n, string juego) {        // las páginas de verdad, con el juego que se indique
             accept.Checked = true;
             if (juego != null) { gameTouched = true; gameBox.Text = juego; }
-            Go((Page)Math.Max(0, Math.Min(4, n)));         // hasta Extras (la instalación, no)
+            Go((Page)Math.Max(0, Math.Min((int)Page.Extras, n)));         // hasta Extras (la instalación, no)
         }
 
         public void Preview(int n) {
-            Page p = (Page)Math.Max(0, Math.Min(6, n));
+            Page p = (Page)Math.Max(0, Math.Min((int)Page.Done, n));
             searching = false;
             folderBox.Text = @"C:\AsurasWrath";
             if (p >= Page.Folder) accept.Checked = true;
