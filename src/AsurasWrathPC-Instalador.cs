@@ -27,8 +27,8 @@ namespace AsuraInstalador
 
             if (args.Count >= 2 && args[0] == "--probar-busqueda")
             {
-                KeyValuePair<string, int>[] opc = new KeyValuePair<string, int>[] { new KeyValuePair<string, int>(args[1], 8) };
-                Busqueda b = Busqueda.Run(opc);
+                KeyValuePair<string, int>[] roots = new KeyValuePair<string, int>[] { new KeyValuePair<string, int>(args[1], 8) };
+                Busqueda b = Busqueda.Run(roots);
                 foreach (string j in b.Juegos) Console.WriteLine("juego " + j + (File.Exists(Info.P(j, "USRDIR", "EBOOT.elf")) ? " (EBOOT.elf)" : ""));
                 foreach (string i in b.Isos) Console.WriteLine("iso " + i);
                 foreach (string r in b.Rpcs3) Console.WriteLine("rpcs3 " + r);

@@ -72,15 +72,15 @@ namespace AsuraInstalador {
                     DrawBlurred(g, art, new Rectangle(panelW, 0, w, h));
                     float scale = (float)h / art.Height;
                     float artW = art.Width * scale;
-                    float artRightResult = ClientSize.Width - artW;
+                    float artLeft = ClientSize.Width - artW;
                     using (ImageAttributes ia = new ImageAttributes()) {
                         ia.SetWrapMode(WrapMode.TileFlipXY);
-                        g.DrawImage(art, new Rectangle((int)Math.Round(artRightResult), 0, (int)Math.Ceiling(artW), h), 0, 0, art.Width, art.Height, GraphicsUnit.Pixel, ia);
+                        g.DrawImage(art, new Rectangle((int)Math.Round(artLeft), 0, (int)Math.Ceiling(artW), h), 0, 0, art.Width, art.Height, GraphicsUnit.Pixel, ia);
                     }
                     // su borde izquierdo se funde con el fondo: 90 px o el 20% de su ancho.
                     float fadeW = Math.Min(Look.P(90), artW * 0.20f);
-                    using (LinearGradientBrush blend = new LinearGradientBrush(new RectangleF(artRightResult - 1, 0, fadeW + 2, h),
-                               Color.FromArgb(235, 10, 6, 5), Color.FromArgb(0, 10, 6, 5), 0f)) g.FillRectangle(blend, artRightResult - 1, 0, fadeW + 2, h);
+                    using (LinearGradientBrush blend = new LinearGradientBrush(new RectangleF(artLeft - 1, 0, fadeW + 2, h),
+                               Color.FromArgb(235, 10, 6, 5), Color.FromArgb(0, 10, 6, 5), 0f)) g.FillRectangle(blend, artLeft - 1, 0, fadeW + 2, h);
                 } else if (art != null) {
                     // una imagen ancha: a tamaño cubrir, centrada.
                     float s = Math.Max(w / (float)art.Width, h / (float)art.Height);
@@ -540,18 +540,18 @@ namespace AsuraInstalador {
         // encontrado la búsqueda. Si el usuario ya ha escrito uno, solo se comprueba.
         void FillGame() {
             if (gameTouched && gameBox.Text.Trim().Length > 0) { CheckGame(); return; }
-            string found2 = null;
+            string pick = null;
             foreach (string desde in new[] { (Info.CleanPath(Root) ? Root : null), prev }) {
-                if (desde == null || found2 != null) continue;
+                if (desde == null || pick != null) continue;
                 string g = Info.ReadKey(Path.Combine(desde, "lanzador.ini"), "juego");
-                if (g.Length > 0 && Juego.Inspect(g).Ok) found2 = g;
+                if (g.Length > 0 && Juego.Inspect(g).Ok) pick = g;
             }
-            if (found2 == null && found != null) {
-                if (found.Juegos.Count > 0) found2 = Path.GetDirectoryName(found.Juegos[0]);   // PS3_GAME → la carpeta que lo contiene
-                else if (found.Isos.Count > 0) found2 = found.Isos[0];
+            if (pick == null && found != null) {
+                if (found.Juegos.Count > 0) pick = Path.GetDirectoryName(found.Juegos[0]);   // PS3_GAME → la carpeta que lo contiene
+                else if (found.Isos.Count > 0) pick = found.Isos[0];
             }
             filling = true;
-            if (found2 != null && found2 != gameBox.Text) gameBox.Text = found2;
+            if (pick != null && pick != gameBox.Text) gameBox.Text = pick;
             filling = false;
             CheckGame();
         }
@@ -604,13 +604,13 @@ namespace AsuraInstalador {
 
         void CheckEboot() {
             eboot = null;
-            string empty = null, emptySha = null;
+            string other = null, otherSha = null;
             HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (string f in EbootCandidates()) {
                 if (!seen.Add(f) || !File.Exists(f)) continue;
                 string sha = Info.Sha1(f);
                 if (sha == Info.EbootSha1) { eboot = f; break; }   // el analizado
-                if (empty == null) { empty = f; emptySha = sha; }
+                if (other == null) { other = f; otherSha = sha; }
             }
             string help = L.T("El EBOOT.BIN del disco va cifrado: el port necesita su EBOOT.elf descifrado (vale también el de la actualización 01.02, que es el mismo programa). Si lo tienes en otra carpeta, elígelo con Elegir EBOOT.elf; si lo pones junto al EBOOT.BIN, pulsa Volver a comprobar.",
                                "The disc's EBOOT.BIN is encrypted: the port needs its decrypted EBOOT.elf (the 01.02 update's one works too, it is the same program). If you have it in another folder, choose it with Choose EBOOT.elf; if you put it next to EBOOT.BIN, press Check again.");
@@ -618,8 +618,8 @@ namespace AsuraInstalador {
                 ebootInfo.Text = "✓ " + eboot + "\r\n" + L.T("Es el analizado (BLES01227, disco o actualización 01.02).", "It is the analysed one (BLES01227, disc or 01.02 update).");
                 ebootInfo.ForeColor = Look.Gold;
                 ebootHelp.Text = string.Empty;
-            } else if (empty != null) {
-                ebootInfo.Text = L.T("Ese EBOOT.elf no es el analizado (sha1 ", "That EBOOT.elf is not the analysed one (sha1 ") + emptySha + "):\r\n" + empty;
+            } else if (other != null) {
+                ebootInfo.Text = L.T("Ese EBOOT.elf no es el analizado (sha1 ", "That EBOOT.elf is not the analysed one (sha1 ") + otherSha + "):\r\n" + other;
                 ebootInfo.ForeColor = Look.Bad;
                 ebootHelp.Text = L.T("El port es para Asura's Wrath europeo (BLES01227): el EBOOT.BIN del disco o el de la actualización 01.02, descifrado. Si tienes otra versión o región, abre una issue en GitHub con ese sha1 (sin archivos del juego).", "The port is for the European Asura's Wrath (BLES01227): the disc's EBOOT.BIN or the 01.02 update's, decrypted. If you have another version or region, open an issue on GitHub with that sha1 (no game files).") + "\r\n" + help;
             } else {
@@ -723,13 +723,13 @@ namespace AsuraInstalador {
 
         void UpdateButtons() {
             if (next == null || folderBox == null) return;
-            bool ok2 = true;
-            if (page == Page.Notice) ok2 = accept.Checked;
-            if (page == Page.Folder) ok2 = Info.CleanPath(Root) && !File.Exists(Root);
-            if (page == Page.Game) ok2 = (game != null && eboot != null);
-            if (page == Page.Extras) ok2 = (!useExtras.Checked || extras != null);
-            if (page == Page.Install) ok2 = false;
-            next.Enabled = ok2;
+            bool canGo = true;
+            if (page == Page.Notice) canGo = accept.Checked;
+            if (page == Page.Folder) canGo = Info.CleanPath(Root) && !File.Exists(Root);
+            if (page == Page.Game) canGo = (game != null && eboot != null);
+            if (page == Page.Extras) canGo = (!useExtras.Checked || extras != null);
+            if (page == Page.Install) canGo = false;
+            next.Enabled = canGo;
         }
 
         void Next() {
@@ -800,12 +800,12 @@ namespace AsuraInstalador {
             g.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
 
             // la columna de la izquierda: el logo por arriba y, debajo, un filete y los pasos
-            int colrel = Look.P(NavW);
+            int panelW = Look.P(NavW);
             if (logo != null) {
                 g.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                float s = Math.Min((colrel - Look.P(26)) / (float)logo.Width, Look.P(100) / (float)logo.Height);
+                float s = Math.Min((panelW - Look.P(26)) / (float)logo.Width, Look.P(100) / (float)logo.Height);
                 float lw = logo.Width * s, lh = logo.Height * s;
-                float lx = (colrel - lw) / 2, ly = Look.P(14);   // anclado arriba
+                float lx = (panelW - lw) / 2, ly = Look.P(14);   // anclado arriba
                 using (ImageAttributes ia = new ImageAttributes()) {  // sin alfa, el negro se vuelve transparente
                     if (!logoAlpha) ia.SetColorKey(Color.FromArgb(0, 0, 0), Color.FromArgb(14, 14, 14));
                     g.DrawImage(logo, new Rectangle((int)lx, (int)ly, (int)lw, (int)lh), 0, 0, logo.Width, logo.Height, GraphicsUnit.Pixel, ia);
@@ -820,7 +820,7 @@ namespace AsuraInstalador {
             if (logo == null) using (Font f = Look.U(13)) using (SolidBrush b = new SolidBrush(Look.GoldDim))
                 g.DrawString(L.T("Instalador del port para PC", "PC port installer"), f, b, Look.P(27), Look.P(138));
             using (Pen pen = new Pen(Color.FromArgb(60, Look.Gold), Math.Max(1, Look.S))) {
-                g.DrawLine(pen, Look.P(26), Look.P(164), colrel - Look.P(26), Look.P(164));
+                g.DrawLine(pen, Look.P(26), Look.P(164), panelW - Look.P(26), Look.P(164));
             }
 
             string[] steps = L.Es ? StepsEs : StepsEn;
@@ -851,12 +851,12 @@ namespace AsuraInstalador {
 
             // el título de la página, arriba a la derecha, con un filete debajo
             using (Font big = Look.B(40)) using (SolidBrush b = new SolidBrush(Look.Silver))
-                g.DrawString(stepTitle, big, b, colrel + Look.P(42), Look.P(30));
+                g.DrawString(stepTitle, big, b, panelW + Look.P(42), Look.P(30));
             using (Pen pen = new Pen(Color.FromArgb(70, Look.Gold), Math.Max(1, Look.S)))
-                g.DrawLine(pen, colrel + Look.P(44), Look.P(92), ClientSize.Width - Look.P(44), Look.P(92));
+                g.DrawLine(pen, panelW + Look.P(44), Look.P(92), ClientSize.Width - Look.P(44), Look.P(92));
 
             if (page != Page.Install) using (Font f = Look.U(13)) using (SolidBrush b = new SolidBrush(Color.FromArgb(160, Look.Muted)))
-                g.DrawString(page == Page.Done ? L.T("Intro: terminar", "Enter: finish") : L.T("Intro: seguir · Esc: cancelar", "Enter: next · Esc: cancel"), f, b, colrel + Look.P(44), ClientSize.Height - Look.P(64));
+                g.DrawString(page == Page.Done ? L.T("Intro: terminar", "Enter: finish") : L.T("Intro: seguir · Esc: cancelar", "Enter: next · Esc: cancel"), f, b, panelW + Look.P(44), ClientSize.Height - Look.P(64));
 
             using (Pen pen = new Pen(Color.FromArgb(110, Look.Gold), Math.Max(1, Look.S))) g.DrawRectangle(pen, 0, 0, ClientSize.Width - 1, ClientSize.Height - 1);
             // el aspa de cerrar y la raya de minimizar, arriba a la derecha.
@@ -1083,7 +1083,7 @@ namespace AsuraInstalador {
             try { Match gm = Regex.Match(File.ReadAllText(Path.Combine(root, "runtime", "spu_aot.cpp")), @"#define GENERADOR ""([^""]*)"""); if (gm.Success) generador = gm.Groups[1].Value; } catch (Exception) { }
             if (generador == null) return;
             foreach (string dir in Info.OtherPorts(root)) {
-                int cop = 0, keep = 0;
+                int programs = 0, cacheFiles = 0;
                 bool pipe = false;
                 try {
                     string srcSpu = Path.Combine(dir, "build", "spu_gen"), dstSpu = Path.Combine(root, "build", "spu_gen");
@@ -1093,24 +1093,24 @@ namespace AsuraInstalador {
                         string[] cab = t.Split(new[] { '\n' }, 3);
                         if (cab.Length < 2 || cab[1].TrimEnd('\r') != generador) continue;   // la segunda línea: el generador
                         if (t.Contains("ull, 0x1A900, ")) continue;
-                        Directory.CreateDirectory(dstSpu); File.Copy(f, dst); cop++;
+                        Directory.CreateDirectory(dstSpu); File.Copy(f, dst); programs++;
                     }
                     string srcCache = Path.Combine(dir, "spu_cache"), dstCache = Path.Combine(root, "spu_cache");
                     if (Directory.Exists(srcCache)) foreach (string f in Directory.GetFiles(srcCache)) {
                         string n = Path.GetFileName(f); string dst = Path.Combine(dstCache, n);
                         Directory.CreateDirectory(dstCache);
-                        if (!File.Exists(dst)) { File.Copy(f, dst); keep++; }
+                        if (!File.Exists(dst)) { File.Copy(f, dst); cacheFiles++; }
                         else if (n.EndsWith(".entradas", StringComparison.OrdinalIgnoreCase)) {
                             // se añaden las entradas que aún no estén
                             List<string> have = new List<string>(File.ReadAllLines(dst)); int antes = have.Count;
                             foreach (string l in File.ReadAllLines(f)) if (l.Trim().Length > 0 && !have.Contains(l)) have.Add(l);
-                            if (have.Count != antes) { File.WriteAllLines(dst, have.ToArray()); keep++; }
+                            if (have.Count != antes) { File.WriteAllLines(dst, have.ToArray()); cacheFiles++; }
                         }
                     }
-                    string srcU = Path.Combine(dir, "datos", "programas_gl.bin"), dstU = Path.Combine(root, "datos", "programas_gl.bin");
-                    if (File.Exists(srcU) && !File.Exists(dstU)) { Directory.CreateDirectory(Path.GetDirectoryName(dstU)); File.Copy(srcU, dstU); pipe = true; }   // la caché de la tarjeta gráfica, si aquí no hay ninguna
+                    string srcGl = Path.Combine(dir, "datos", "programas_gl.bin"), dstGl = Path.Combine(root, "datos", "programas_gl.bin");
+                    if (File.Exists(srcGl) && !File.Exists(dstGl)) { Directory.CreateDirectory(Path.GetDirectoryName(dstGl)); File.Copy(srcGl, dstGl); pipe = true; }   // la caché de la tarjeta gráfica, si aquí no hay ninguna
                 } catch (Exception e) { Log(L.T("aviso: ", "warning: ") + e.Message); }
-                if (cop > 0 || keep > 0 || pipe) Log(String.Format(L.T("De {0}: {1} programas de las SPU ya traducidos, {2} archivos de spu_cache{3} (así las primeras partidas no van lentas).", "From {0}: {1} SPU programs already translated, {2} spu_cache files{3} (so the first sessions aren't slow)."), dir, cop, keep, pipe ? L.T(" y la caché de la tarjeta gráfica", " and the graphics card cache") : string.Empty));
+                if (programs > 0 || cacheFiles > 0 || pipe) Log(String.Format(L.T("De {0}: {1} programas de las SPU ya traducidos, {2} archivos de spu_cache{3} (así las primeras partidas no van lentas).", "From {0}: {1} SPU programs already translated, {2} spu_cache files{3} (so the first sessions aren't slow)."), dir, programs, cacheFiles, pipe ? L.T(" y la caché de la tarjeta gráfica", " and the graphics card cache") : string.Empty));
             }
         }
 
