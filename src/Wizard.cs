@@ -872,7 +872,7 @@ namespace AsuraInstalador {
             // el aspa y el minimizar, como en el lanzador
             if (e.Y < Look.P(40) && e.X > ClientSize.Width - Look.P(44)) Cancel();
             else if (e.Y < Look.P(40) && e.X > ClientSize.Width - Look.P(80)) WindowState = FormWindowState.Minimized;
-            else if ((int)page < (int)Page.Install) {
+            else if (page < Page.Install) {
                 for (int i = 0; i < (int)page; i++) {          // solo se puede volver atrás
                     if (StepRect(i).Contains(e.Location)) { Go((Page)i); break; }
                 }
