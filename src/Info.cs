@@ -52,6 +52,9 @@ namespace AsuraInstalador {
             }
         }
 
+        // una ruta tal como la escribe o la pega el usuario: sin espacios alrededor ni comillas.
+        public static string Unquote(string path) { return (path ?? string.Empty).Trim().Trim('"').Trim(); }
+
         // sin espacios, acentos ni signos: las herramientas de compilación no los admiten.
         public static bool CleanPath(string p) { return !string.IsNullOrEmpty(p) && Regex.IsMatch(p, @"^[A-Za-z0-9\\/:._-]+$"); }
 

@@ -13,7 +13,7 @@ namespace AsuraInstalador {
         public string ForLauncher { get { return IsIso ? Path : System.IO.Path.GetDirectoryName(Pg); } }
 
         public static Juego Inspect(string path) {
-            Juego j = new Juego { Path = (path ?? string.Empty).Trim().Trim('"').Trim(), Version = string.Empty };
+            Juego j = new Juego { Path = Info.Unquote(path), Version = string.Empty };
             try {
                 byte[] sfo;
                 if (j.Path.Length == 0 || (!File.Exists(j.Path) && !Directory.Exists(j.Path))) return j.No(L.T("no existe", "it does not exist"));
@@ -62,14 +62,14 @@ namespace AsuraInstalador {
         }
 
         public static IEnumerable<string> Roots(string path) {
-            string p = (path ?? string.Empty).Trim().Trim('"').Trim();
+            string p = Info.Unquote(path);
             if (p.Length == 0) yield break;
             foreach (string r in new[] { p, Info.P(p, Sfo.Id), Info.P(p, "game", Sfo.Id), Info.P(p, "dev_hdd0", "game", Sfo.Id) })
                 if (Directory.Exists(r)) yield return r;
         }
 
         public static Contenido Look(string path, string root) {
-            string p = (path ?? string.Empty).Trim().Trim('"').Trim();
+            string p = Info.Unquote(path);
             if (root != null && p.Length > 0 && !System.IO.Path.IsPathRooted(p)) p = Info.P(root, p);
             Contenido c = new Contenido { Path = p };
             bool any = false;
